@@ -1,0 +1,47 @@
+/*
+ * Builds each leaderboard's Redis key. The key starts with a fixed prefix, subclasses add
+ * colon-separated segments, and Key rebuilds the full string on every read.
+ */
+using System.Text;
+using Obravel.Redis.Rating.Base.Enums;
+
+namespace Obravel.Redis.Rating.Models
+{
+    /// <summary>
+    /// Redis Add
+    /// Ranking key
+    /// </summary>
+    public abstract class BaseRating
+    {
+        /// <summary>
+        /// RedisKey name
+        /// </summary>
+        private const string RatingKey = "urn:Rating";
+
+        public abstract RatingType Type { get; }
+        public abstract string Item { get; }
+
+        private StringBuilder KeySb { get; }
+
+        public string Key => KeySb.ToString();
+
+        protected BaseRating()
+        {
+            KeySb = new StringBuilder(RatingKey);
+        }
+
+        protected void AppendToKey(object value)
+        {
+            AppendToKey(value.ToString());
+        }
+
+        /// <summary>
+        /// Each call adds ":" and the value, so calling it with "daily" and then 5 gives the prefix
+        /// followed by ":daily:5".
+        /// </summary>
+        protected void AppendToKey(string value)
+        {
+            KeySb.AppendFormat(":{0}", value);
+        }
+    }
+}
