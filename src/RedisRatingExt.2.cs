@@ -20,7 +20,7 @@ namespace Obravel.Redis.Rating
     /// <summary>
     /// Add inplementation of RedisRatingClient
     /// </summary>
-    public static class RedisRatingExt
+    public static partial class RedisRatingExt
     {
         /// <summary>
         /// Increase rating
@@ -45,38 +45,6 @@ namespace Obravel.Redis.Rating
             return redisClient.IncrementItemInSortedSet(baseRating.Key, userId.ToString(CultureInfo.InvariantCulture), incrementBy);
         }
 
-        /// <summary>
-        /// Add or update rating
-        /// </summary>
-        /// <param name="redisClient"></param>
-        /// <param name="baseRating"></param>
-        /// <param name="userId"></param>
-        /// <param name="value"></param>
-        /// <param name="defaultValue"></param>
-        public static void AddOrUpdateRating(this ServiceStack.Redis.IRedisClient redisClient, BaseRating baseRating, long userId, double value,
-            double? defaultValue = null)
-        {
-            // The rating's Type decides which write rule applies to value.
-            switch (baseRating.Type)
-            {
-                case RatingType.Min:
-                    SetMinRating(redisClient, baseRating, userId, value);
-                    break;
-                case RatingType.Max:
-                    SetMaxRating(redisClient, baseRating, userId, value);
-                    break;
-                case RatingType.Increment:
-                    // A null defaultValue makes a new member's running total start at 0.
-                    IncreaseRating(redisClient, baseRating, userId, value, defaultValue ?? 0);
-                    break;
-                case RatingType.Average:
-                    // Average has no write rule here, so this call always throws for it.
-                    throw new NotSupportedException();
-                default:
-                    throw new ArgumentOutOfRangeException();
-            }
-        }
-            
         /// <summary>
         /// Set max rating
         /// </summary>
@@ -137,6 +105,7 @@ namespace Obravel.Redis.Rating
 
         /// <summary>
         /// Get Rating rank 
+        /// The rank is the zero-based position in descending score order, so the top player gets 0.
         /// </summary>
         /// <param name="redisClient"></param>
         /// <param name="baseRating"></param>
@@ -186,6 +155,8 @@ namespace Obravel.Redis.Rating
 
         /// <summary>
         /// Get Rating Top by range
+        /// fromRank and toRank are zero-based positions in descending order, and both ends are
+        /// included, so 0 to 9 gives the top ten with their scores.
         /// </summary>
         /// <param name="redisClient"></param>
         /// <param name="baseRating"></param>
@@ -215,6 +186,7 @@ namespace Obravel.Redis.Rating
 
         /// <summary>
         /// Get Rating Tops
+        /// This returns every member of the board with its score, with no range limit.
         /// </summary>
         /// <param name="redisClient"></param>
         /// <param name="baseRating"></param>
@@ -239,6 +211,7 @@ namespace Obravel.Redis.Rating
 
         /// <summary>
         /// Remove rating
+        /// The whole key is deleted, so the board loses all its players at once.
         /// </summary>
         /// <param name="redisClient"></param>
         /// <param name="baseRating"></param>
@@ -250,6 +223,8 @@ namespace Obravel.Redis.Rating
 
         /// <summary>
         /// Intersect rating
+        /// The keys of the given boards are passed to StoreIntersectFromSets, and the result is
+        /// written under baseRating's key.
         /// </summary>
         /// <param name="redisClient"></param>
         /// <param name="baseRating"></param>
@@ -272,21 +247,6 @@ namespace Obravel.Redis.Rating
             // whatever the target key held. By default the scores are summed: a user with 3 in one
             // set and 4 in the other gets 7.
             redisClient.StoreIntersectFromSets(intoSetId, setIds);
-        }
-
-
-        public static void CleanRatings(this ServiceStack.Redis.IRedisClient redisClient)
-        {
-        }
-
-        /// <summary>
-        /// Remove user from all ratings
-        /// </summary>
-        /// <param name="redisClient"></param>
-        /// <param name="userId"></param>
-        public static void RemoveFromRatings(this ServiceStack.Redis.IRedisClient redisClient, long userId)
-        {
-            var strUserId = userId.ToString(CultureInfo.InvariantCulture);
         }
     }
 }

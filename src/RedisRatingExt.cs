@@ -26,8 +26,16 @@ namespace Obravel.Redis.Rating
     ///         Player ID is the element
     ///         Player points are scores
     /// </summary>
-    public static class RedisRatingExt
+    public static partial class RedisRatingExt
     {
+        /// <summary>
+        /// Add or update rating
+        /// </summary>
+        /// <param name="redisClient"></param>
+        /// <param name="baseRating"></param>
+        /// <param name="userId"></param>
+        /// <param name="value"></param>
+        /// <param name="defaultValue"></param>
         public static void AddOrUpdateRating(this IRedisClient redisClient, BaseRating baseRating, long userId, double value, double? defaultValue = null)
                 => redisClient.AddOrUpdateRating(baseRating, userId.ToString(CultureInfo.InvariantCulture), value, defaultValue);
 
@@ -38,6 +46,7 @@ namespace Obravel.Redis.Rating
         /// </summary>
         public static void AddOrUpdateRating(this IRedisClient redisClient, BaseRating baseRating, string userId, double value, double? defaultValue = null)
         {
+            // The rating's Type decides which write rule applies to value.
             switch (baseRating.Type)
             {
                 case RatingType.Min:
@@ -49,12 +58,17 @@ namespace Obravel.Redis.Rating
                     break;
 
                 case RatingType.IncreaseBy:
+                    // A null defaultValue makes a new member's running total start at 0.
                     redisClient.IncreaseRating(baseRating.Key, userId, value, defaultValue ?? 0);
                     break;
 
                 case RatingType.Wins:
                     redisClient.AddItemToSortedSet(baseRating.Key, userId, value);
                     break;
+
+                case RatingType.Average:
+                    // Average has no write rule here, so this call always throws for it.
+                    throw new NotSupportedException();
 
                 default:
                     throw new ArgumentOutOfRangeException();
@@ -121,79 +135,20 @@ namespace Obravel.Redis.Rating
             return redisClient.GetItemScoreInSortedSet(sortedSetKey, userId);
         }
 
-        /// <summary>
-        /// The rank is the zero-based position in descending score order, so the top player gets 0.
-        /// </summary>
-        public static long GetRatingRank(this IRedisClient redisClient, BaseRating baseRating, long userId)
-            => redisClient.GetItemIndexInSortedSetDesc(baseRating.Key, userId.ToString(CultureInfo.InvariantCulture));
-
-        public static double GetRatingScore(this IRedisClient redisClient, BaseRating baseRating, long userId)
-            => redisClient.GetItemScoreInSortedSet(baseRating.Key, userId.ToString(CultureInfo.InvariantCulture));
-
-        public static RatingRankScore GetRatingRankScore(this IRedisClient redisClient,
-            BaseRating baseRating, long userId)
-        {
-            // The cast to int drops any fraction, so a stored 12.7 becomes 12.
-            var ratingRankScore = new RatingRankScore
-            {
-                Score = (int) redisClient.GetItemScoreInSortedSet(baseRating.Key, userId.ToString(CultureInfo.InvariantCulture))
-            };
-
-            // The rank is read only for a positive score. For a score of zero or below, Rank keeps
-            // whatever value RatingRankScore starts with.
-            if (ratingRankScore.Score > 0)
-            {
-                ratingRankScore.Rank = (int) redisClient.GetItemIndexInSortedSetDesc(baseRating.Key, userId.ToString(CultureInfo.InvariantCulture));
-            }
-
-            return ratingRankScore;
-        }
-
-        /// <summary>
-        /// fromRank and toRank are zero-based positions in descending order, and both ends are
-        /// included, so 0 to 9 gives the top ten with their scores.
-        /// </summary>
-        public static IDictionary<string, double> GetRatingTopWithScore(this IRedisClient redisClient, BaseRating baseRating, int fromRank, int toRank)
-            => redisClient.GetRangeWithScoresFromSortedSetDesc(baseRating.Key, fromRank, toRank);
-
-        public static IList<string> GetRatingTop(this IRedisClient redisClient, BaseRating baseRating, int fromRank, int toRank)
-            => redisClient.GetRangeFromSortedSetDesc(baseRating.Key, fromRank, toRank);
-
-        /// <summary>
-        /// This returns every member of the board with its score, with no range limit.
-        /// </summary>
-        public static IDictionary<string, double> GetRating(this IRedisClient redisClient, BaseRating baseRating)
-            => redisClient.GetAllWithScoresFromSortedSet(baseRating.Key);
-        
-        public static long GetRatingCount(this IRedisClient redisClient, BaseRating baseRating)
-            => redisClient.GetSortedSetCount(baseRating.Key);
-
-        /// <summary>
-        /// The whole key is deleted, so the board loses all its players at once.
-        /// </summary>
-        public static void CleanRating(this IRedisClient redisClient, BaseRating baseRating)
-            => redisClient.Remove(baseRating.Key);
-
-        /// <summary>
-        /// The keys of the given boards are passed to StoreIntersectFromSets, and the result is
-        /// written under baseRating's key.
-        /// </summary>
-        public static void IntersectRating(this IRedisClient redisClient, BaseRating baseRating, params BaseRating[] sets)
-          => redisClient.IntersectRating(baseRating.Key, sets.Select(x => x.Key).ToArray());
-
-        private static void IntersectRating(this IRedisClient redisClient, string intoSetId, params string[] setIds)
-        {
-            redisClient.StoreIntersectFromSets(intoSetId, setIds);
-        }
-
         #region System function
 
         public static void CleanRatings(this IRedisClient redisClient)
         {
         }
 
+        /// <summary>
+        /// Remove user from all ratings
+        /// </summary>
+        /// <param name="redisClient"></param>
+        /// <param name="userId"></param>
         public static void RemoveFromRatings(this IRedisClient redisClient, long userId)
         {
+            var strUserId = userId.ToString(CultureInfo.InvariantCulture);
         }
         #endregion
     }

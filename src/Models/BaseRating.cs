@@ -1,6 +1,7 @@
 /*
  * Builds each leaderboard's Redis key. The key starts with a fixed prefix, subclasses add
  * colon-separated segments, and Key rebuilds the full string on every read.
+ * Subclasses also give the rating type, which selects the write rule.
  */
 using System.Text;
 using Obravel.Redis.Rating.Base.Enums;
@@ -23,6 +24,10 @@ namespace Obravel.Redis.Rating.Models
 
         private StringBuilder KeySb { get; }
 
+        /// <summary>
+        /// Key is built from the builder each time it is read, so parts appended later change the
+        /// key.
+        /// </summary>
         public string Key => KeySb.ToString();
 
         protected BaseRating()
@@ -41,6 +46,7 @@ namespace Obravel.Redis.Rating.Models
         /// </summary>
         protected void AppendToKey(string value)
         {
+            // For example, appending 5 and then "week" gives "urn:Rating:5:week".
             KeySb.AppendFormat(":{0}", value);
         }
     }
