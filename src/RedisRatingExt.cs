@@ -137,8 +137,12 @@ namespace Obravel.Redis.Rating
 
         #region System function
 
+        /// <summary>
+        /// Deletes every rating board, that is every key under BaseRating's prefix.
+        /// </summary>
         public static void CleanRatings(this IRedisClient redisClient)
         {
+            redisClient.RemoveAll(redisClient.SearchKeys(BaseRating.RatingKey + "*"));
         }
 
         /// <summary>
@@ -149,6 +153,10 @@ namespace Obravel.Redis.Rating
         public static void RemoveFromRatings(this IRedisClient redisClient, long userId)
         {
             var strUserId = userId.ToString(CultureInfo.InvariantCulture);
+            foreach (var key in redisClient.SearchKeys(BaseRating.RatingKey + "*"))
+            {
+                redisClient.RemoveItemFromSortedSet(key, strUserId);
+            }
         }
         #endregion
     }

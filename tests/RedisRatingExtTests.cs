@@ -190,5 +190,31 @@ namespace Obravel.Redis.Rating.Tests
             redisClient.IntersectRating(target, Board(RatingType.Wins, 3, 1), Board(RatingType.Wins, 4, 0, 2));
             Assert.Equal(new Dictionary<string, double> { ["2"] = 1, ["1"] = 7 }.ToList(), redisClient.GetRating(target).ToList());
         }
+
+        // CleanRatings deletes every board, so these stay in this class: xunit runs a class's tests
+        // one at a time.
+        [Fact]
+        public void CleanRatingsDeletesEveryBoardAndNoOtherKey()
+        {
+            var boards = new[] { Board(RatingType.Wins, 10), Board(RatingType.Max, 20, 30) };
+            var other = "test:" + Guid.NewGuid();
+            redisClient.AddItemToSortedSet(other, "1", 10);
+            redisClient.CleanRatings();
+            Assert.All(boards, x => Assert.Equal(0, redisClient.GetRatingCount(x)));
+            Assert.Equal(1, redisClient.GetSortedSetCount(other));
+            redisClient.Remove(other);
+        }
+
+        [Fact]
+        public void RemoveFromRatingsRemovesTheUserFromEveryBoardOnly()
+        {
+            var boards = new[] { Board(RatingType.Wins, 10, 20), Board(RatingType.Max, 30, 40) };
+            var other = "test:" + Guid.NewGuid();
+            redisClient.AddItemToSortedSet(other, "1", 10);
+            redisClient.RemoveFromRatings(1);
+            Assert.All(boards, x => Assert.Equal(new[] { "2" }, redisClient.GetRatingTop(x, 0, -1)));
+            Assert.Equal(1, redisClient.GetSortedSetCount(other));
+            redisClient.Remove(other);
+        }
     }
 }

@@ -17,7 +17,7 @@ namespace Obravel.Redis.Rating.Models
         /// <summary>
         /// RedisKey name
         /// </summary>
-        private const string RatingKey = "urn:Rating";
+        internal const string RatingKey = "urn:Rating";
 
         public abstract RatingType Type { get; }
         public abstract string Item { get; }

@@ -12,6 +12,13 @@ namespace ServiceStack.Redis
     /// </summary>
     public interface IRedisClient : ICacheClient
     {
+        /// <summary>
+        /// Keys that match the glob-style pattern
+        /// </summary>
+        List<string> SearchKeys(string pattern);
+
+        void RemoveAll(IEnumerable<string> keys);
+
         bool SortedSetContainsItem(string setId, string value);
 
         /// <summary>
@@ -23,6 +30,8 @@ namespace ServiceStack.Redis
         /// Adds incrementBy to the member's score and returns the new score
         /// </summary>
         double IncrementItemInSortedSet(string setId, string value, double incrementBy);
+
+        bool RemoveItemFromSortedSet(string setId, string value);
 
         /// <summary>
         /// The member's score, or NaN when it is not in the set

@@ -25,12 +25,19 @@ namespace ServiceStack.Redis
 
         public bool Remove(string key) => database.KeyDelete(key);
 
+        public List<string> SearchKeys(string pattern)
+            => connection.GetServer(connection.GetEndPoints()[0]).Keys(pattern: pattern).Select(x => (string)x).ToList();
+
+        public void RemoveAll(IEnumerable<string> keys) => database.KeyDelete(keys.Select(x => (RedisKey)x).ToArray());
+
         public bool SortedSetContainsItem(string setId, string value) => database.SortedSetScore(setId, value).HasValue;
 
         public bool AddItemToSortedSet(string setId, string value, double score) => database.SortedSetAdd(setId, value, score);
 
         public double IncrementItemInSortedSet(string setId, string value, double incrementBy)
             => database.SortedSetIncrement(setId, value, incrementBy);
+
+        public bool RemoveItemFromSortedSet(string setId, string value) => database.SortedSetRemove(setId, value);
 
         public double GetItemScoreInSortedSet(string setId, string value) => database.SortedSetScore(setId, value) ?? double.NaN;
 
