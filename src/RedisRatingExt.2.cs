@@ -142,10 +142,11 @@ namespace Obravel.Redis.Rating
             // The score is cut down to an int, so 12.9 becomes 12.
             var result = new RatingRankScore
             {
-                Score = (int)redisClient.GetItemScoreInSortedSet(baseRating.Key, userId.ToString(CultureInfo.InvariantCulture))
+                Score = (int)redisClient.GetItemScoreInSortedSet(baseRating.Key, userId.ToString(CultureInfo.InvariantCulture)),
+                Rank = -1
             };
             // Rank is looked up only when the cut-down score is above zero. A score of 0.5 becomes
-            // 0, so Rank keeps its initial value.
+            // 0, so Rank stays -1, as for a user who is not on the board.
             if (result.Score > 0)
             {
                 result.Rank = (int)redisClient.GetItemIndexInSortedSetDesc(baseRating.Key, userId.ToString(CultureInfo.InvariantCulture));
@@ -223,7 +224,7 @@ namespace Obravel.Redis.Rating
 
         /// <summary>
         /// Intersect rating
-        /// The keys of the given boards are passed to StoreIntersectFromSets, and the result is
+        /// The keys of the given boards are passed to StoreIntersectFromSortedSets, and the result is
         /// written under baseRating's key.
         /// </summary>
         /// <param name="redisClient"></param>
@@ -246,7 +247,7 @@ namespace Obravel.Redis.Rating
             // The stored result holds only the members found in every source set, and it replaces
             // whatever the target key held. By default the scores are summed: a user with 3 in one
             // set and 4 in the other gets 7.
-            redisClient.StoreIntersectFromSets(intoSetId, setIds);
+            redisClient.StoreIntersectFromSortedSets(intoSetId, setIds);
         }
     }
 }

@@ -144,7 +144,7 @@ namespace Obravel.Redis.Rating.Tests
             var second = redisClient.GetRatingRankScore(board, 2);
             Assert.Equal((12, 1), (second.Score, second.Rank));
             var last = redisClient.GetRatingRankScore(board, 3);
-            Assert.Equal((0, 0), (last.Score, last.Rank));
+            Assert.Equal((0, -1), (last.Score, last.Rank));
         }
 
         [Fact]

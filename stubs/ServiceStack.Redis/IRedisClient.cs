@@ -61,6 +61,6 @@ namespace ServiceStack.Redis
         /// Stores the members found in every set of setIds under intoSetId, scores summed, and
         /// returns their number
         /// </summary>
-        long StoreIntersectFromSets(string intoSetId, params string[] setIds);
+        long StoreIntersectFromSortedSets(string intoSetId, params string[] setIds);
     }
 }

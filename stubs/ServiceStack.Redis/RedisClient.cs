@@ -55,7 +55,7 @@ namespace ServiceStack.Redis
 
         public long GetSortedSetCount(string setId) => database.SortedSetLength(setId);
 
-        public long StoreIntersectFromSets(string intoSetId, params string[] setIds)
+        public long StoreIntersectFromSortedSets(string intoSetId, params string[] setIds)
             => database.SortedSetCombineAndStore(SetOperation.Intersect, intoSetId, setIds.Select(x => (RedisKey)x).ToArray());
 
         public void Dispose() => connection.Dispose();
