@@ -18,7 +18,7 @@ using Obravel.Redis.Rating.Models;
 namespace Obravel.Redis.Rating
 {
     /// <summary>
-    /// Add inplementation of RedisRatingClient
+    /// Methods that take the BaseRating of one board: user writes, reads, clean and intersect
     /// </summary>
     public static partial class RedisRatingExt
     {
