@@ -119,7 +119,7 @@ namespace Obravel.Redis.Rating
         }
 
         /// <summary>
-        ///  Get Rating rank score
+        /// Get Rating score
         /// </summary>
         /// <param name="redisClient"></param>
         /// <param name="baseRating"></param>

@@ -99,8 +99,8 @@ namespace Obravel.Redis.Rating
         {
             if (redisClient.SortedSetContainsItem(sortedSetKey, userId))
             {
-                var getScoreForUser = redisClient.GetItemScoreInSortedSet(sortedSetKey, userId);
-                if (score > getScoreForUser)
+                var last = redisClient.GetItemScoreInSortedSet(sortedSetKey, userId);
+                if (score > last)
                 {
                     redisClient.AddItemToSortedSet(sortedSetKey, userId, score);
                 }
@@ -121,8 +121,8 @@ namespace Obravel.Redis.Rating
         {
             if (redisClient.SortedSetContainsItem(sortedSetKey, userId))
             {
-                var getScoreForUser = redisClient.GetItemScoreInSortedSet(sortedSetKey, userId);
-                if (score < getScoreForUser)
+                var last = redisClient.GetItemScoreInSortedSet(sortedSetKey, userId);
+                if (score < last)
                 {
                     redisClient.AddItemToSortedSet(sortedSetKey, userId, score);
                 }
