@@ -7,11 +7,9 @@
  * member count. CleanRating deletes the whole set, and IntersectRating writes the members common
  * to several sets into the target set.
  */
-using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using Obravel.Redis.Rating.Base.Enums;
 using Obravel.Redis.Rating.Base.Structs;
 using Obravel.Redis.Rating.Models;
 

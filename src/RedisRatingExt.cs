@@ -7,13 +7,9 @@
  * descending score, so the highest score comes first.
  */
 using System;
-using System.Collections.Generic;
 using System.Globalization;
-using System.Linq;
 using Obravel.Redis.Rating.Base.Enums;
-using Obravel.Redis.Rating.Base.Structs;
 using Obravel.Redis.Rating.Models;
-using ServiceStack.CacheAccess;
 using ServiceStack.Redis;
 
 namespace Obravel.Redis.Rating
